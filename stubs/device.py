@@ -1,7 +1,7 @@
 #!/usr/bin/env python3
 """Stand-in for one Android emulator, XiaoYao or YeShen: its adb, its console and the helper
 plugin that answers on the port adb forwards. It is not the real emulator: it keeps the device's
-state (running, resolution, packages, files, focused activity, input method, forwards) in a
+state (running, resolution, packages, files, contacts, focused activity, input method, forwards) in a
 device/ folder beside the launcher that runs it, and answers exactly the commands that the
 program's emulator services send. The plugin's chat data is device/wechat.json:
 {"current": ID or null, "accounts": {ID: {"password", "profile", "friends": [{"wechat",
@@ -30,7 +30,7 @@ class Device:
             "running": False, "connected": False, "width": 720, "height": 1280,
             "packages": {}, "focus": [], "plugin_opened": False,
             "ime": "com.android.inputmethod.latin/.LatinIME", "forwards": [], "listener": 0,
-            "files": ["/sdcard/Pictures/", "/sdcard/Download/"]})
+            "files": ["/sdcard/Pictures/", "/sdcard/Download/"], "contacts": []})
 
     def load(self, name, default):
         path = os.path.join(self.folder, name)
@@ -131,7 +131,10 @@ class Device:
             port = int(args[1].split(":")[1])
             if args[1] not in s["forwards"]:
                 s["forwards"].append(args[1])
-            self.start_listener(port)
+            try:
+                self.start_listener(port)
+            except OSError as error:
+                return 1, "error: cannot bind listener: " + error.strerror
             return 0, str(port)
         return 1, "adb: unknown command " + command
 
@@ -165,6 +168,8 @@ class Device:
                 chat = self.load("wechat.json", {"accounts": {}})
                 chat["current"] = None
                 self.save("wechat.json", chat)
+            if words[2] == "com.android.providers.contacts":
+                s["contacts"] = []
             return "Success" if self.installed(words[2]) else "Failed"
         if line == "settings get secure default_input_method":
             return s["ime"]
@@ -196,11 +201,17 @@ class Device:
             return False
 
     def start_listener(self, port):
+        """Binds the port here, so that it answers once forward returns, and hands it on."""
         if self.listener_alive():
             return
-        process = subprocess.Popen([sys.executable, os.path.abspath(__file__), self.kind, "listen", str(port)],
-                                   stdin=subprocess.DEVNULL, stdout=subprocess.DEVNULL,
-                                   stderr=subprocess.DEVNULL, start_new_session=True, close_fds=True)
+        server = socket.socket()
+        server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
+        server.bind(("127.0.0.1", port))
+        server.listen(5)
+        process = subprocess.Popen([sys.executable, os.path.abspath(__file__), self.kind, "listen", str(server.fileno())],
+                                   stdin=subprocess.DEVNULL, stdout=subprocess.DEVNULL, stderr=subprocess.DEVNULL,
+                                   start_new_session=True, pass_fds=[server.fileno()])
+        server.close()
         self.state["listener"] = process.pid
 
     def stop_listener(self):
@@ -252,14 +263,8 @@ class Device:
         return {"result": result}
 
 
-def listen(kind, port):
-    server = socket.socket()
-    server.setsockopt(socket.SOL_SOCKET, socket.SO_REUSEADDR, 1)
-    try:
-        server.bind(("127.0.0.1", port))
-    except OSError:
-        return
-    server.listen(5)
+def listen(kind, fd):
+    server = socket.socket(fileno=fd)
     while True:
         connection, _ = server.accept()
         with connection:

@@ -91,6 +91,26 @@ namespace Core.Tests
         }
 
         [Fact]
+        public void ClearNumberList_empties_the_address_book()
+        {
+            XiaoYaoService.Run();
+            var state = Path.Combine(DeviceFolder("xiaoyao"), "state.json");
+            File.WriteAllText(state, File.ReadAllText(state).Replace("\"contacts\": []", "\"contacts\": [\"10086\"]"));
+            Assert.Contains("10086", File.ReadAllText(state));
+            XiaoYaoService.ClearNumberList();
+            Assert.DoesNotContain("10086", File.ReadAllText(state));
+        }
+
+        [Fact]
+        public void StartStopmenuProcess_brings_a_stopped_XiaoYao_back_bound()
+        {
+            XiaoYaoService.Run();
+            XiaoYaoService.Stop();
+            XiaoYaoService.StartStopmenuProcess();
+            Assert.True(XiaoYaoService.Binding());
+        }
+
+        [Fact]
         public void Input_method_is_set_twice_and_the_first_one_put_back()
         {
             XiaoYaoService.Run();

@@ -32,13 +32,18 @@ namespace Core.Tests
         }
 
         [Fact]
-        public void YeShen_gets_the_chat_app_through_Addapk_as_the_page_does()
+        public void YeShen_gets_the_chat_app_and_the_plugin_through_Addapk_as_the_page_does()
         {
             YeShenService.SetStyle();
             XiaoYaoService.YshenORXiaoY = 1;
             Assert.NotEqual("OK", WeChatService.CheckWeChatApkInstall());
             YeShenService.Addapk(Path.Combine(PathService.APKPackagesPath, "weixin_800.apk"));
+            YeShenService.Addapk(Path.Combine(PathService.APKPackagesPath, "rwxapphelp.apk"));
             Assert.Equal("OK", WeChatService.CheckWeChatApkInstall());
+            Assert.Equal("OK", WeChatService.CheckGetScreenWordApp());
+            YeShenService.OpenPage("com.rwx.apphelp/com.rwx.apphelp.MainActivity");
+            YeShenService.PortToProt(XiaoYaoService.AVScreenWord.ToString());
+            Assert.Contains("\"result\"", YeShenService.GetScreenWord());
             XiaoYaoService.YshenORXiaoY = 0;
             XiaoYaoService.Run();
             Assert.NotEqual("OK", WeChatService.CheckWeChatApkInstall());
