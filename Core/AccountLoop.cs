@@ -75,10 +75,20 @@ namespace Core.baseFunService
             return !stopped;
         }
 
-        /// <summary>The logged-in account's friends, after the first Operation_StartLocation.</summary>
-        public IEnumerable<WeChatService.WeChatFriendInfo> Friends()
+        /// <summary>
+        /// Does the work for each of the logged-in account's friends after the first
+        /// Operation_StartLocation, waiting while paused and leaving once stopped.
+        /// </summary>
+        public void WalkFriends(Action<WeChatService.WeChatFriendInfo> friendWork)
         {
-            return WeChatService.GetFriends().Skip(SoftSetting.Setting.Operation_StartLocation);
+            foreach (var friend in WeChatService.GetFriends().Skip(SoftSetting.Setting.Operation_StartLocation))
+            {
+                if (!Step())
+                {
+                    return;
+                }
+                friendWork(friend);
+            }
         }
 
         /// <summary>

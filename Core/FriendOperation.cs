@@ -36,19 +36,15 @@ namespace Core.FriendOperation
 
         private static void Work(AccountLoop loop)
         {
-            foreach (var friend in loop.Friends())
+            loop.WalkFriends(friend =>
             {
-                if (!loop.Step())
-                {
-                    return;
-                }
                 if (SoftSetting.Setting.SexMod == SexType.None || friend.Sex == SoftSetting.Setting.SexMod)
                 {
                     FriendOperationService.lstFriendInfo.Add(friend);
                     loop.Log("采集好友:" + friend.WeChat);
                     RefreshData?.Invoke();
                 }
-            }
+            });
         }
     }
 
@@ -66,18 +62,14 @@ namespace Core.FriendOperation
 
         private static void Work(AccountLoop loop)
         {
-            foreach (var friend in loop.Friends())
+            loop.WalkFriends(friend =>
             {
-                if (!loop.Step())
-                {
-                    return;
-                }
                 if (friend.Activity < SoftSetting.Setting.Operation_FriendActivity)
                 {
                     WeChatService.DeleteFriend(friend.WeChat);
                     loop.Log("删除僵尸粉:" + friend.WeChat);
                 }
-            }
+            });
         }
     }
 
@@ -95,19 +87,15 @@ namespace Core.FriendOperation
 
         private static void Work(AccountLoop loop)
         {
-            foreach (var friend in loop.Friends())
+            loop.WalkFriends(friend =>
             {
-                if (!loop.Step())
-                {
-                    return;
-                }
                 var greeting = loop.Next(FriendOperationService.ClearDeleteMessageList, (int)SoftSetting.Setting.Circle_MsgSelectMod);
                 if (WeChatService.SendMessage(friend.WeChat, greeting.String))
                 {
                     WeChatService.DeleteFriend(friend.WeChat);
                     loop.Log("删除被删好友:" + friend.WeChat);
                 }
-            }
+            });
         }
     }
 
