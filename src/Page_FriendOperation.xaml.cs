@@ -239,10 +239,9 @@ namespace UI.Pages
                     // The caption tracks the pause state; RunStatusChange also resets it whenever
                     // the run state changes.
                     btn_Stop.Content = "暂停发送";
-                    // The input-method call made on resume matches the one made in the Start
-                    // handler's stop branch, and the call on pause matches the one made after a
-                    // start.
-                    XiaoYaoService.SetInputMothedYUan();
+                    // Resume selects the plugin's input method again, as a start does; pause
+                    // puts the user's back, as a stop does.
+                    XiaoYaoService.SetInputMothed();
                 }
                 else
                 {
@@ -259,7 +258,7 @@ namespace UI.Pages
                         FriendOperation_ClearDelete.Pause();
                     }
                     btn_Stop.Content = "继续发送";
-                    XiaoYaoService.SetInputMothed();
+                    XiaoYaoService.SetInputMothedYUan();
                 }
 
             };

@@ -1426,8 +1426,15 @@ namespace UI.Pages
             if (isStartserver)
             {
                 isStartserver = false;
-                // Calls XiaoYaoService.Stop whatever YshenORXiaoY holds.
-                FuncLib.TemService.XiaoYaoService.Stop();
+                // Stops YeShen when YshenORXiaoY is 1, else XiaoYao.
+                if (FuncLib.TemService.XiaoYaoService.YshenORXiaoY == 1)
+                {
+                    FuncLib.TemService.YeShenService.stopyeshen();
+                }
+                else
+                {
+                    FuncLib.TemService.XiaoYaoService.Stop();
+                }
                 isStartserver = true;
             }
         }
