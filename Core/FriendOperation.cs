@@ -113,6 +113,8 @@ namespace Core.FriendOperation
 
         public void Start() { loop.Start(); }
         public void Stop() { loop.Stop(); }
+        public void Pause() { loop.Pause(); }
+        public void Resume() { loop.Resume(); }
 
         private static void Work(AccountLoop loop)
         {

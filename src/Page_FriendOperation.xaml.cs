@@ -218,8 +218,8 @@ namespace UI.Pages
             };
 
             // Toggles between pause and resume using FriendOperationService.IsPause as the current
-            // state, and forwards to whichever of the pick, clear and clear-delete operations is
-            // selected.
+            // state, and forwards to whichever of the pick, clear, edit and clear-delete operations
+            // is selected.
             btn_Stop.Click += (sender, e) =>
             {
                 if (FriendOperationService.IsPause)
@@ -231,6 +231,10 @@ namespace UI.Pages
                     else if (rdo_Clear.IsChecked == true)
                     {
                         FriendOperation_Clear.Resume();
+                    }
+                    else if (rdo_Edit.IsChecked == true)
+                    {
+                        fo_Edit.Resume();
                     }
                     else if (rdo_ClearDelete.IsChecked == true)
                     {
@@ -252,6 +256,10 @@ namespace UI.Pages
                     else if (rdo_Clear.IsChecked == true)
                     {
                         FriendOperation_Clear.Pause();
+                    }
+                    else if (rdo_Edit.IsChecked == true)
+                    {
+                        fo_Edit.Pause();
                     }
                     else if (rdo_ClearDelete.IsChecked == true)
                     {
@@ -363,6 +371,7 @@ namespace UI.Pages
                         if (ClearDelete_Messagesr.Items.Count < 1 || ClearDelete_Messagesr == null)
                         {
                             MsgBox.Show(MsgBoxType.Message, null, "必须添加一条招呼语");
+                            return;
                         }
                         else
                         {
@@ -370,8 +379,8 @@ namespace UI.Pages
                         }
 
                     }
-                    // Called after whichever start branch ran, including when the clear-delete
-                    // start was refused.
+                    // Called after whichever start branch ran; a refused clear-delete start has
+                    // returned above.
                     XiaoYaoService.SetInputMothed();
                 }
                 else
@@ -478,8 +487,8 @@ namespace UI.Pages
                 }
             };
             // Imports greetings one per line, read with Encoding.Default (the system's ANSI code
-            // page); any exception, such as a read error, is swallowed and leaves the list as it
-            // was at that point.
+            // page); any exception, such as a read error, is shown and leaves the list as it was at
+            // that point.
             ClearDeleteInto_Message.Click += (sender, e) =>
             {
                 if (!FriendOperationService.isRun)
@@ -531,7 +540,10 @@ namespace UI.Pages
                         }
 
                     }
-                    catch { }
+                    catch (Exception ex)
+                    {
+                        MsgBox.Show(MsgBoxType.Message, OwnerWindow, "导入失败:" + ex.Message);
+                    }
                 }
             };
             #endregion

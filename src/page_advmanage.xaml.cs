@@ -35,8 +35,7 @@ namespace UI.Pages
     {
         /// <summary>
         /// Shared by chushihua and yeshenchushihua, and each of them replaces it with a new thread.
-        /// chushihuaxiaoyao reads it at its end to switch that thread's IsBackground, so it must
-        /// refer to the thread that is running chushihuaxiaoyao.
+        /// chushihuaxiaoyao switches its own thread's IsBackground at its end, not this field's.
         /// </summary>
         private Thread chushihuaServer;
         /// <summary>
@@ -407,7 +406,8 @@ namespace UI.Pages
             }
             catch
             {
-
+                // A failed start releases the guard too, so the next start click is not ignored.
+                qidongSetup = true;
             }
         }
         /// <summary>
@@ -426,9 +426,16 @@ namespace UI.Pages
                 {
                     if (lstProcess.Contains(p.ProcessName))
                     {
-                        // An exception from Kill leaves the loop through the catch, and matching
-                        // processes later in the array are not visited.
-                        p.Kill();
+                        // A process that cannot be ended, or has already exited, is passed over,
+                        // and the later matching processes are still visited.
+                        try
+                        {
+                            p.Kill();
+                        }
+                        catch
+                        {
+
+                        }
                     }
                 }
             }
@@ -451,7 +458,14 @@ namespace UI.Pages
                 {
                     if (lstProcess.Contains(p.ProcessName))
                     {
-                        p.Kill();
+                        try
+                        {
+                            p.Kill();
+                        }
+                        catch
+                        {
+
+                        }
                     }
                 }
             }
@@ -602,11 +616,16 @@ namespace UI.Pages
 
             //检查虚拟机微信安装
             OutLog("正在检查微信安装");
-            // After the back key, waits again for the launcher page before checking the chat app
-            // install.
+            // After the back key, waits up to 120 s for the launcher page before checking the chat
+            // app install.
+            var dtBack = System.DateTime.Now;
             while (true)
             {
                 if (FuncLib.TemService.YeShenService.CheckCurentPageName("com.vphone.launcher.Launcher"))
+                {
+                    break;
+                }
+                if ((System.DateTime.Now - dtBack).TotalSeconds > 120)
                 {
                     break;
                 }
@@ -621,19 +640,24 @@ namespace UI.Pages
             {
                 OutLog("微信未安装");
                 OutLog("正在为您安装微信...");
-                // Installs the APK from APKPackagesPath, then polls once a second, with no time
-                // limit, until the install check reports OK.
+                // Installs the APK from APKPackagesPath, then polls once a second until the install
+                // check reports OK, for up to 300 s; on timeout the last status is logged instead.
                 FuncLib.TemService.YeShenService.Addapk(System.IO.Path.Combine(FuncLib.PublicService.PathService.APKPackagesPath, "weixin_800.apk"));
                 var dt0 = System.DateTime.Now;
                 while (true)
                 {
                     if (Core.WeChatServices.WeChatService.CheckWeChatApkInstall().Equals("OK"))
                     {
+                        OutLog("微信安装完成");
                         break;
                     }
                     Thread.Sleep(1000);
+                    if ((System.DateTime.Now - dt0).TotalSeconds > 300)
+                    {
+                        OutLog("微信安装:" + Core.WeChatServices.WeChatService.CheckWeChatApkInstall());
+                        break;
+                    }
                 }
-                OutLog("微信安装完成");
             }
             RefImgyeshen();
 
@@ -1057,13 +1081,14 @@ namespace UI.Pages
                     OutLog("微信:" + FuncLib.TemService.XiaoYaoService.CheckAdbDevices());
                     OutLog("正在为您安装微信...");
                     // The install is polled once a second and abandoned after 300 s. The last
-                    // status is logged on timeout, and the completion line is logged either way.
+                    // status is logged on timeout, and the completion line only once it is OK.
                     Core.WeChatServices.WeChatService.SetupWeChatApk();
                     var dt0 = System.DateTime.Now;
                     while (true)
                     {
                         if (Core.WeChatServices.WeChatService.CheckThreeWeChatApkInstall().Equals("OK"))
                         {
+                            OutLog("微信安装完成");
                             break;
                         }
                         Thread.Sleep(1000);
@@ -1073,7 +1098,6 @@ namespace UI.Pages
                             break;
                         }
                     }
-                    OutLog("微信安装完成");
                 }
                 RefImg();
 
@@ -1207,9 +1231,8 @@ namespace UI.Pages
                 // Restores the input method once all steps above have run. It is skipped if an
                 // exception jumped to the catch.
                 FuncLib.TemService.XiaoYaoService.SetInputMothedYUan();
-                // Reads the shared field, which a later chushihua or yeshenchushihua call may
-                // already have pointed at a newer thread.
-                chushihuaServer.IsBackground = false;
+                // The thread running this method, whichever thread the shared field now holds.
+                Thread.CurrentThread.IsBackground = false;
                 OutLog("初始化完成");
             }
             catch
@@ -1476,7 +1499,7 @@ namespace UI.Pages
         /// <summary>
         /// Installs the chat app on the chosen emulator if the install check does not report OK.
         /// For 0 it uses SetupWeChatApk, for 1 it uses Addapk with the APK path. It then polls once
-        /// a second, with no time limit, until the check reports OK.
+        /// a second, for up to 300 s, until the check reports OK.
         /// </summary>
         private void anzhuanweixin()
         {
@@ -1493,7 +1516,7 @@ namespace UI.Pages
                     OutLog("微信未安装");
                     OutLog("正在为您安装微信...");
                     // Only 0 and 1 start an install. Any other value starts nothing, and the loop
-                    // below keeps polling.
+                    // below gives up after 300 s.
                     if (FuncLib.TemService.XiaoYaoService.YshenORXiaoY == 0)
                     {
                         Core.WeChatServices.WeChatService.SetupWeChatApk();
@@ -1502,15 +1525,21 @@ namespace UI.Pages
                     {
                         FuncLib.TemService.YeShenService.Addapk(System.IO.Path.Combine(FuncLib.PublicService.PathService.APKPackagesPath, "weixin_800.apk"));
                     }
+                    var dt0 = System.DateTime.Now;
                     while (true)
                     {
                         if (Core.WeChatServices.WeChatService.CheckWeChatApkInstall().Equals("OK"))
                         {
+                            OutLog("微信安装完成");
                             break;
                         }
                         Thread.Sleep(1000);
+                        if ((System.DateTime.Now - dt0).TotalSeconds > 300)
+                        {
+                            OutLog("微信安装:" + Core.WeChatServices.WeChatService.CheckWeChatApkInstall());
+                            break;
+                        }
                     }
-                    OutLog("微信安装完成");
                 }
                 #endregion
                 // The screenshot always comes from XiaoYaoService, whichever emulator was chosen.

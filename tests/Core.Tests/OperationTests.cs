@@ -178,7 +178,11 @@ namespace Core.Tests
                 FriendOperationService.lstHeaderImg.Add((GUIDstring)file);
             }
             var edit = new FriendOperation_Edit();
-            RunToEnd(edit.Start, h => edit.eRunStatusChange += h, h => edit.eRunStatusChange -= h);
+            edit.Pause();
+            edit.Start();
+            Thread.Sleep(1500);
+            Assert.Null(Account("wx001")["profile"]);
+            RunToEnd(edit.Resume, h => edit.eRunStatusChange += h, h => edit.eRunStatusChange -= h);
             Assert.Equal(@"{""nick"":""昵称一"",""signature"":""签名一"",""headimg"":""/sdcard/Pictures/a.png"",""sex"":""Girl""}",
                 Account("wx001")["profile"].ToString(Newtonsoft.Json.Formatting.None));
             Assert.Equal(@"{""nick"":""昵称二"",""signature"":""签名二"",""headimg"":""/sdcard/Pictures/b.png"",""sex"":""Girl""}",
