@@ -738,7 +738,7 @@ namespace UI.Pages
                 {
                     FriendOperationService.lstFriendInfo.Remove(Item);
                 }
-                RefAllList(); RefAllList();
+                RefAllList();
             };
             menu_FriendInfo_Clear.Click += (sender, e) =>
             {

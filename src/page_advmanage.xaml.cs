@@ -1614,7 +1614,7 @@ namespace UI.Pages
                 {
                     // The reply is trimmed before the checks. An empty reply counts as passed,
                     // like a reply that names the expected local port.
-                    string strbdst = FuncLib.TemService.XiaoYaoService.PortToProtResult(FuncLib.TemService.XiaoYaoService.AVScreenWord.ToString()).Trim().ToString();
+                    string strbdst = FuncLib.TemService.XiaoYaoService.PortToProtResult(FuncLib.TemService.XiaoYaoService.AVScreenWord.ToString()).Trim();
                     if (FuncLib.TemService.XiaoYaoService.YshenORXiaoY == 0)
                     {
                         if (strbdst.Contains("127.0.0.1:" + FuncLib.TemService.XiaoYaoService.AdvPort.ToString()))
